@@ -1,0 +1,6 @@
+#!/usr/bin/env bash
+# Builds everything and runs all tests, after setup.sh has installed and started what they need.
+set -e
+cd "$(dirname "$0")"
+bash setup.sh
+dotnet test 001_News/test
