@@ -3,4 +3,5 @@
 set -e
 cd "$(dirname "$0")"
 bash setup.sh
+dotnet build 001_News/AbpHostExample
 dotnet test 001_News/test
