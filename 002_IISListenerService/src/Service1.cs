@@ -174,7 +174,10 @@ namespace IISListenerService
                     {
                         if ( unPoolName.IndexOf(site.Name) > -1)
                         {
-                            //该站点被取消监听
+                            //该站点被取消监听; while it runs, its pools are kept like those of the
+                            // other running sites.
+                            if (site.State != WebAdmin.ObjectState.Stopped)
+                                appPoolName.AddRange(site.Applications.Select(a => a.ApplicationPoolName));
                         }
                         else {
                             if (site.State != WebAdmin.ObjectState.Stopped)
