@@ -6,6 +6,7 @@ cd "$(dirname "$0")"
 need=""
 command -v mariadbd >/dev/null || need="mariadb-server"
 command -v mono-service >/dev/null || need="$need mono-devel mono-4.0-service"
+command -v csharp >/dev/null || need="$need mono-csharp-shell"
 [ -e /usr/lib/mono/4.5/I18N.CJK.dll ] || need="$need libmono-i18n-cjk4.0-cil"
 if [ -n "$need" ]; then
   apt-get update
