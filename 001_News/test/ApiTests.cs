@@ -1,8 +1,12 @@
 using Dapper;
 using Domain.DataEntiy;
 using DomainShared;
+using DomainShared.Filter;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging.Testing;
 using News.Models.ReqResp;
 using News.Models.Serv;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -47,6 +51,15 @@ namespace News.Tests
             Assert.Equal("true", await _news.Post("/api/NewsArticle/Delete", "data", id.ToString()));
             Assert.Equal("数据不存在", await _news.Post("/api/NewsArticle/Delete", "data", id.ToString()));
             Assert.Equal("数据不存在", await _news.Post("/api/NewsArticle/Modify", "Id", "0", "Title", "x"));
+        }
+
+        [Fact]
+        public async Task LoggerFilter_logs_each_action_with_its_arguments()
+        {
+            using var logged = _news.WithWebHostBuilder(host => host.ConfigureServices(services => services.AddFakeLogging()));
+            await logged.CreateClient().PostAsync("/api/NewsArticle/Delete", new System.Net.Http.FormUrlEncodedContent(new[] { KeyValuePair.Create("data", "0") }));
+            Assert.Contains(logged.Services.GetRequiredService<FakeLogCollector>().GetSnapshot(), log => log.Category == typeof(LoggerFilter).FullName
+                && log.Message.Contains("News.Api.NewsArticleController.Delete") && log.Message.Contains("{\"req\":{\"data\":0}}"));
         }
 
         [Fact]
