@@ -41,7 +41,8 @@ namespace IISListenerService
 
         }
         /// <summary>
-        /// Shared by the monitor task and the thread-pool request handlers without any locking.
+        /// Shared by the monitor task and the thread-pool request handlers, which lock it while
+        /// they go through it.
         /// </summary>
         static List<AccessSize> accessSize = new List<AccessSize>();
 
@@ -183,6 +184,7 @@ namespace IISListenerService
                             if (site.State != WebAdmin.ObjectState.Stopped)
                             {
                                 bool isstop = true;
+                                lock (accessSize)
                                 foreach (AccessSize item in accessSize) {
                                     if (item.name.Equals(site.Name))
                                     {
@@ -235,7 +237,9 @@ namespace IISListenerService
                                 }
                                     
                             }
-                            //站点关闭检查绑定的url将其监听起来
+                            //站点关闭检查绑定的url将其监听起来; under the lock that StartIIS holds
+                            // from removing a site's prefixes until the site has started.
+                            lock (Listener)
                             if (site.State == WebAdmin.ObjectState.Stopped)
                             {
                                 List<string> listener = GetSiteUrl(site);
@@ -486,42 +490,48 @@ ChangeTime(); ");
                         {
                             //修改最近访问时间
                             bool isadd = true;
-                            foreach (AccessSize item in accessSize)
+                            lock (accessSize)
                             {
-                                if (item.name.Equals(site.Name))
+                                foreach (AccessSize item in accessSize)
                                 {
-                                    isadd = false;
-                                    // Recording the wake-up keeps the monitor from stopping the
-                                    // site again before maxHours have passed.
-                                    item.accessTime = DateTime.Now;
+                                    if (item.name.Equals(site.Name))
+                                    {
+                                        isadd = false;
+                                        // Recording the wake-up keeps the monitor from stopping the
+                                        // site again before maxHours have passed.
+                                        item.accessTime = DateTime.Now;
+                                    }
                                 }
+                                if (isadd) accessSize.Add(new AccessSize() { name = site.Name, accessTime = DateTime.Now });
                             }
-                            if (isadd) accessSize.Add(new AccessSize() { name = site.Name, accessTime = DateTime.Now });
                             //移除监听
                             Logs("关闭监听并启动:" + site.Name);
                             try
                             {
-                                foreach (string stmp in arr)
+                                lock (Listener)
                                 {
-                                    // All of the site's prefixes are removed before starting it,
-                                    // because IIS cannot bind an address this listener still
-                                    // holds.
-                                    Listener.Prefixes.Remove(stmp);
-                                }
-                                foreach (WebAdmin.Application webapp in site.Applications)
-                                {
-                                    //先启动 线程池
-                                    if (serverManager.ApplicationPools[webapp.ApplicationPoolName].State != WebAdmin.ObjectState.Started && serverManager.ApplicationPools[webapp.ApplicationPoolName].State != WebAdmin.ObjectState.Starting)
+                                    foreach (string stmp in arr)
                                     {
-                                        // Pools are started before the site; a site whose pool is
-                                        // stopped cannot serve requests.
-                                        serverManager.ApplicationPools[webapp.ApplicationPoolName].Start();
+                                        // All of the site's prefixes are removed before starting it,
+                                        // because IIS cannot bind an address this listener still
+                                        // holds.
+                                        Listener.Prefixes.Remove(stmp);
                                     }
+                                    foreach (WebAdmin.Application webapp in site.Applications)
+                                    {
+                                        //先启动 线程池
+                                        if (serverManager.ApplicationPools[webapp.ApplicationPoolName].State != WebAdmin.ObjectState.Started && serverManager.ApplicationPools[webapp.ApplicationPoolName].State != WebAdmin.ObjectState.Starting)
+                                        {
+                                            // Pools are started before the site; a site whose pool is
+                                            // stopped cannot serve requests.
+                                            serverManager.ApplicationPools[webapp.ApplicationPoolName].Start();
+                                        }
 
+                                    }
+                                    // Changes go through the in-memory objects, so CommitChanges is
+                                    // not needed for Start.
+                                    site.Start();
                                 }
-                                // Changes go through the in-memory objects, so CommitChanges is
-                                // not needed for Start.
-                                site.Start();
                                 Logs("          -->OK");
                             }
                             catch (Exception ex) {
