@@ -27,12 +27,12 @@ namespace IISListenerService
             }
             catch (Exception ex)
             {
-                // FileMode.Create truncates the file, so error.log only ever holds the latest
-                // start-up failure; this throws if the log folder does not yet exist.
-                FileStream fs = new FileStream( GetWindowsServiceInstallPath("IISListener") +"\\log\\error.log", FileMode.Create, FileAccess.Write);
+                // Each start-up failure is appended to error.log; this throws if the log folder
+                // does not yet exist.
+                FileStream fs = new FileStream( GetWindowsServiceInstallPath("IISListener") +"\\log\\error.log", FileMode.OpenOrCreate, FileAccess.Write);
                 StreamWriter m_streamWriter = new StreamWriter(fs, Encoding.GetEncoding("GB2312"));
                 long pos = fs.Length;
-                fs.Seek(pos, SeekOrigin.End);
+                fs.Seek(pos, SeekOrigin.Begin);
 
                 m_streamWriter.WriteLine("[" + DateTime.Now.ToString("F") + "]：" + ex.Message);
                 m_streamWriter.Close();
