@@ -23,10 +23,10 @@ namespace News
         // This method gets called by the runtime. Use this method to add services to the container.
         public void ConfigureServices(IServiceCollection services)
         {
-            services.AddControllersWithViews(opetation =>
+            services.AddControllersWithViews(options =>
             {
-                opetation.Filters.Add<ExceptionFilter>();
-                opetation.Filters.Add<LoggerFilter>();
+                options.Filters.Add<ExceptionFilter>();
+                options.Filters.Add<LoggerFilter>();
             });
             services.AddControllersWithViews();
             services.AddSwaggerGen(options =>

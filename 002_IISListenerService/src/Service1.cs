@@ -26,10 +26,9 @@ namespace IISListenerService
         /// </summary>
         static int maxHours = 5;//几小时未访问自动停止
         /// <summary>
-        /// Milliseconds slept between passes of the monitoring loop, so ten seconds despite the
-        /// "Sec" name.
+        /// Milliseconds slept between passes of the monitoring loop.
         /// </summary>
-        static int SleepSec = 10000;
+        static int SleepMilliseconds = 10000;
 
         /// <summary>
         /// Last time a site was woken by a request; an entry younger than maxHours keeps that site
@@ -54,7 +53,7 @@ namespace IISListenerService
         static List<string> ips = new List<string>();
         Task processingTask_GetListener;
         Task processingTask_SetListener;
-        static bool runinglock = false;
+        static bool runninglock = false;
 
         CancellationTokenSource cancelTokenSource = new CancellationTokenSource();
         /// <summary>
@@ -67,7 +66,7 @@ namespace IISListenerService
         /// 获取本地ips
         /// </summary>
         /// <returns></returns>
-        List<string> GetIpAddresss()
+        List<string> GetIpAddresses()
         {
             string hostName = Dns.GetHostName();   //获取本机名
             IPHostEntry localhost = Dns.GetHostByName(hostName);    //方法已过期，可以获取IPv4的地址
@@ -86,7 +85,7 @@ namespace IISListenerService
         }
         protected override void OnStart(string[] args)
         {
-            ips = GetIpAddresss();
+            ips = GetIpAddresses();
             // Any missing or non-numeric setting falls back to five hours; TryParse writes 0
             // before a failure, so the reset is required.
             if (ConfigurationSettings.AppSettings["maxHours"] == null || !int.TryParse( ConfigurationSettings.AppSettings["maxHours"].ToString(), out maxHours))
@@ -103,9 +102,9 @@ namespace IISListenerService
         }
         public static DateTime lastAutoTime ;
         /// <summary>
-        /// Monitoring loop. Rebuilds the duplicate-binding list once a day, then every SleepSec
-        /// stops idle sites, listens on the addresses of stopped sites and stops pools that no
-        /// running site uses.
+        /// Monitoring loop. Rebuilds the duplicate-binding list once a day, then every
+        /// SleepMilliseconds stops idle sites, listens on the addresses of stopped sites and stops
+        /// pools that no running site uses.
         /// </summary>
         void SetListener(Object arg)
         {
@@ -135,17 +134,17 @@ namespace IISListenerService
 
                         foreach (string url in listener)
                         {
-                            bool isaddwrl = true;
+                            bool isaddurl = true;
                             foreach (WebUrl web in webUrls) {
                                 if (web.url.Equals(url))
                                 {
                                     web.count += 1;
                                     web.name += "," + site.Name;
-                                    isaddwrl = false;
+                                    isaddurl = false;
                                     break;
                                 }
                             }
-                            if (isaddwrl)
+                            if (isaddurl)
                             {
                                 webUrls.Add(new WebUrl() {
                                     name = site.Name,
@@ -313,7 +312,7 @@ namespace IISListenerService
                     // and keeps answering requests.
                     break;
                 }
-                Thread.Sleep(SleepSec);
+                Thread.Sleep(SleepMilliseconds);
             }
 
         }
@@ -349,7 +348,7 @@ namespace IISListenerService
         {
             // This flag is only set and cleared here and is never checked, so several requests can
             // run StartIIS at the same time.
-            runinglock = true;//不能同时启动多个站点
+            runninglock = true;//不能同时启动多个站点
             try
             {
                 try
@@ -414,7 +413,7 @@ ChangeTime(); ");
             }
             finally
             {
-                runinglock = false;
+                runninglock = false;
 
             }
         }
