@@ -60,7 +60,7 @@ namespace IISListenerService
         /// Evaluated when the class is first used, so the service must already be registered under
         /// "IISListener" or the type initializer throws.
         /// </summary>
-        private static string logPath = @GetWindowsServiceInstallPath("IISListener") + "\\log";
+        private static string logPath = GetWindowsServiceInstallPath("IISListener") + "\\log";
 
         /// <summary>
         /// 获取本地ips
@@ -88,7 +88,7 @@ namespace IISListenerService
             ips = GetIpAddresses();
             // Any missing or non-numeric setting falls back to five hours; TryParse writes 0
             // before a failure, so the reset is required.
-            if (ConfigurationSettings.AppSettings["maxHours"] == null || !int.TryParse( ConfigurationSettings.AppSettings["maxHours"].ToString(), out maxHours))
+            if (ConfigurationSettings.AppSettings["maxHours"] == null || !int.TryParse( ConfigurationSettings.AppSettings["maxHours"], out maxHours))
                 maxHours = 5;
             Listener.AuthenticationSchemes = AuthenticationSchemes.Anonymous;
             Listener.Start();
@@ -148,7 +148,7 @@ namespace IISListenerService
                             {
                                 webUrls.Add(new WebUrl() {
                                     name = site.Name,
-                                    url = (url),
+                                    url = url,
                                     count = 1
                                 });
                             }
@@ -430,7 +430,6 @@ ChangeTime(); ");
                 {
                     if (binding.Protocol.ToLower().IndexOf("http") == 0)
                     {
-                        string iisurl = binding.Protocol + @"://";
                         if (String.IsNullOrEmpty(binding.Host))
                         {
                             if (binding.EndPoint.Address == null || binding.EndPoint.Address.ToString().Equals("0.0.0.0") || binding.EndPoint.Address.ToString().Equals("127.0.0.1"))
@@ -563,7 +562,6 @@ ChangeTime(); ");
             {
 
                 string date = DateTime.Now.ToString("yyyy-MM-dd");
-                string time = DateTime.Now.ToLongTimeString().ToString();
 
                 string logFilepath = logPath;
                 if (!Directory.Exists(logFilepath))
