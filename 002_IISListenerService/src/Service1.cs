@@ -113,7 +113,7 @@ namespace IISListenerService
             // the next one runs after the following midnight.
             lastAutoTime = new DateTime(lastAutoTime.Year, lastAutoTime.Month, lastAutoTime.Day);//每天执行一次
             WebAdmin.ServerManager serverManager = new WebAdmin.ServerManager();
-            List<string> unPoolName = new List<string>();
+            List<string> excludedSiteName = new List<string>();
             while (true)
             {
                 if (DateTime.Now > lastAutoTime)
@@ -155,14 +155,14 @@ namespace IISListenerService
                         }
                     }
                     //关闭重复代理的站点
-                    unPoolName = new List<string>();
+                    excludedSiteName = new List<string>();
                     foreach (WebUrl url in webUrls) {
                         if (url.count > 1) {
                             Logs(url.url + " 出现了" + url.count + @"次 将取消代理监听");
                             Logs("    ->相关站点有" + url.name);
                             // Every site that shares a duplicated address is left out, not just
                             // the extra ones; e.g. count 2 with name "A,B" excludes both A and B.
-                            unPoolName.AddRange(url.name.Split(new char[] {','} ));
+                            excludedSiteName.AddRange(url.name.Split(new char[] {','} ));
                         }
                     }
                 }
@@ -172,7 +172,7 @@ namespace IISListenerService
                     List<string> appPoolName = new List<string>();
                     foreach (WebAdmin.Site site in serverManager.Sites)
                     {
-                        if ( unPoolName.IndexOf(site.Name) > -1)
+                        if ( excludedSiteName.IndexOf(site.Name) > -1)
                         {
                             //该站点被取消监听; while it runs, its pools are kept like those of the
                             // other running sites.
@@ -249,11 +249,11 @@ namespace IISListenerService
                                 foreach (string url in listener)
                                 {
                                     //判断是否被监听了
-                                    List<string> IIS = Listener.Prefixes.ToList();
+                                    List<string> prefixes = Listener.Prefixes.ToList();
                                     // Prefixes are compared as lower-case strings, matching the
                                     // form GetSiteUrl builds, so the same address is not added
                                     // twice.
-                                    if (IIS.IndexOf (url ) <0)
+                                    if (prefixes.IndexOf (url ) <0)
                                     {
                                         Logs("代理:" + site.Name + " 监听:" + url);
                                         try
